@@ -1,0 +1,7 @@
+namespace Zalmetia.Blueprint.TeamFoundation.Configuration
+{
+    public interface IConfigurationObserver
+    {
+        void Update();
+    }
+}

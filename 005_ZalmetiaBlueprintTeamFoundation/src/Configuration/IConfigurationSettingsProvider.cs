@@ -1,0 +1,7 @@
+namespace Zalmetia.Blueprint.TeamFoundation.Configuration
+{
+    interface IConfigurationSettingsProvider
+    {
+        IConfigurationSettings Create();
+    }
+}

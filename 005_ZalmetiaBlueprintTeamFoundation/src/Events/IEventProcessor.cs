@@ -1,0 +1,9 @@
+using System.Xml;
+
+namespace Zalmetia.Blueprint.TeamFoundation.Events
+{
+    public interface IEventProcessor
+    {
+        void Process( XmlDocument eventXml );
+    }
+}
