@@ -1,0 +1,11 @@
+#!/usr/bin/env bash
+# Installs what is missing (Mono, xbuild, Xvfb), builds every part and runs all tests.
+set -euo pipefail
+cd "$(dirname "$0")"
+if ! command -v mono >/dev/null || ! command -v xbuild >/dev/null || ! command -v xvfb-run >/dev/null; then
+    apt-get update -q
+    DEBIAN_FRONTEND=noninteractive apt-get install -y -q mono-complete mono-xbuild xvfb xauth
+fi
+export MONO_IOMAP=all
+dotnet build Zalmetia.Blueprint.slnx
+xvfb-run -a dotnet test Zalmetia.Blueprint.slnx --no-build
