@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Configuration;
-using Zalmetia.Blueprint.Configuration.ConfigSection;
 
 namespace Zalmetia.Blueprint.TeamFoundation.Configuration.ConfigSection
 {
