@@ -39,14 +39,14 @@ namespace Zalmetia.Blueprint.TeamFoundation.Tests
         }
 
         [Fact]
-        public void ShouldBuildCountsOnlyArtifactsWithAServerItem()
+        public void ShouldBuildCountsEachServerItemOnceAgainstTheExclusions()
         {
             var build = new ContinuousIntegrationBuildConfig();
             build.ChangeExclusions.Add(new ChangeExclusionConfig { Folder = "$/Alpha/Docs" });
-            build.ChangeExclusions.Add(new ChangeExclusionConfig { Folder = "$/Alpha/Tests" });
+            build.ChangeExclusions.Add(new ChangeExclusionConfig { Folder = "$/Alpha/Docs/Old" });
 
-            Assert.False(ContinuousIntegrationEventProcessor.ShouldBuild(build, Checkin("u", "$/Alpha/Docs/a.txt", "$/Alpha/Tests/b.cs")));
-            Assert.True(ContinuousIntegrationEventProcessor.ShouldBuild(build, Checkin("u", "$/Alpha/Tests/b.cs", "$/Alpha/Main/c.cs")));
+            Assert.False(ContinuousIntegrationEventProcessor.ShouldBuild(build, Checkin("u", "$/Alpha/Docs/a.txt", "$/Alpha/Docs/Old/b.txt")));
+            Assert.True(ContinuousIntegrationEventProcessor.ShouldBuild(build, Checkin("u", "$/Alpha/Docs/Old/b.txt", "$/Alpha/Main/c.cs")));
         }
 
         [Fact]

@@ -33,7 +33,7 @@ namespace Zalmetia.Blueprint.TeamFoundation.Configuration
             Type configurationProviderType = Type.GetType(GetConfigurationSettingsProviderType());
             if (configurationProviderType == null)
             {
-                string message = string.Format(CultureInfo.CurrentCulture, "The ConfigurationSettings Provider Type '{0}' specified in the configuration could not be located.", DefaultConfigurationSettingsProviderType);
+                string message = string.Format(CultureInfo.CurrentCulture, "The ConfigurationSettings Provider Type '{0}' specified in the configuration could not be located.", GetConfigurationSettingsProviderType());
                 throw new BlueprintException(message);
             }
             IConfigurationSettingsProvider configurationProvider;
@@ -43,12 +43,12 @@ namespace Zalmetia.Blueprint.TeamFoundation.Configuration
             }
             catch (MissingMethodException)
             {
-                string message = string.Format(CultureInfo.CurrentCulture, "The ConfigurationSettings Provider Type '{0}' ould not be instantiated by the factory as it was missing a parameterless public constructor.", DefaultConfigurationSettingsProviderType);
+                string message = string.Format(CultureInfo.CurrentCulture, "The ConfigurationSettings Provider Type '{0}' ould not be instantiated by the factory as it was missing a parameterless public constructor.", GetConfigurationSettingsProviderType());
                 throw new BlueprintException(message);
             }
             if (configurationProvider == null)
             {
-                string message = string.Format(CultureInfo.CurrentCulture, "The ConfigurationSettings Provider Type '{0}' specified in the configuration could not be instantiated as an IConfigSettingsProvider.", DefaultConfigurationSettingsProviderType);
+                string message = string.Format(CultureInfo.CurrentCulture, "The ConfigurationSettings Provider Type '{0}' specified in the configuration could not be instantiated as an IConfigSettingsProvider.", GetConfigurationSettingsProviderType());
                 throw new BlueprintException(message);
             }
             return configurationProvider.Create();

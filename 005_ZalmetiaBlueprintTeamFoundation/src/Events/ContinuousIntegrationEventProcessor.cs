@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Xml;
 using Zalmetia.Blueprint.TeamFoundation.Build;
@@ -53,6 +54,7 @@ namespace Zalmetia.Blueprint.TeamFoundation.Events
             {
                 bool shouldBuild = false;
                 int changeExcludedServerCount = 0;
+                System.Collections.Generic.HashSet<XmlNode> excludedServerItems = new System.Collections.Generic.HashSet<XmlNode>();
                 
                 string xpathAllServerItems = string.Format(CultureInfo.CurrentCulture, "CheckinEvent/Artifacts/Artifact[@ServerItem != '']");
                 int serverItemCount = checkinEventXml.SelectNodes(xpathAllServerItems).Count;
@@ -61,8 +63,9 @@ namespace Zalmetia.Blueprint.TeamFoundation.Events
                 {
                     string xpathServerItemsWithExclusion = string.Format(CultureInfo.CurrentCulture, "CheckinEvent/Artifacts/Artifact[starts-with(@ServerItem, '{0}')]", changeExclusion.Folder);
                     XmlNodeList serverItemsWithExclusion = checkinEventXml.SelectNodes(xpathServerItemsWithExclusion);
-                    changeExcludedServerCount += serverItemsWithExclusion.Count;
+                    excludedServerItems.UnionWith(serverItemsWithExclusion.Cast<XmlNode>());
                 }
+                changeExcludedServerCount = excludedServerItems.Count;
 
                 if (serverItemCount > changeExcludedServerCount)
                 {
