@@ -16,9 +16,11 @@ namespace Zalmetia.Blueprint.BizTalk2006.Adapters.SqlXml
 	public class SqlXmlReceiveProperties : ConfigProperties
 	{
 		/// <summary>
-		/// Upper limit of messages per SubmitBatch call, shared by all receive locations.
+		/// Upper limit of messages per SubmitBatch call, shared by all receive locations. Each
+		/// message re-runs the same query, which takes nothing out of the store, so a second
+		/// message in a poll would only repeat the first.
 		/// </summary>
-		private static int batchSize = 50;
+		private static int batchSize = 1;
 		private bool isTwoWay;
 		private string databaseConnectionString;
 		private string rootTag;
