@@ -15,10 +15,10 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks
     {
         /// <summary>
         /// This relative path and the extraction paths below are resolved against the build
-        /// process's current directory. Windows names are case-insensitive, so "LibCheck.exe" and
-        /// "libcheck.exe" are the same file.
+        /// process's current directory. It names the file that _libCheckAssemblyPath writes, with
+        /// no backslash, and is made absolute before LibCheck starts in WorkingDirectory.
         /// </summary>
-        private string _libCheckDotExePath = @".\LibCheck.exe";
+        private string _libCheckDotExePath = "libcheck.exe";
         
         /// <summary>
         /// These files are written by SetupDependencies and deleted by CleanupDependencies.
@@ -181,7 +181,7 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks
             Log.LogMessage(MessageImportance.High, "Starting LibCheck with the following arguments '{0}'.", arguments);
             
             // Start LibCheck !!!
-            ProcessStartInfo startInfo = new ProcessStartInfo(_libCheckDotExePath, arguments);
+            ProcessStartInfo startInfo = new ProcessStartInfo(Path.GetFullPath(_libCheckDotExePath), arguments);
             startInfo.WorkingDirectory = WorkingDirectory;
             startInfo.RedirectStandardOutput = true;
             startInfo.RedirectStandardError = true;

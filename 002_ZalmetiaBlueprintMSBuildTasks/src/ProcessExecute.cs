@@ -110,8 +110,9 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks
 
             Log.LogMessage(_psExecDotExe + " " + loggedArguments);
 
-            // start PSEXEC !!!
-            ProcessStartInfo psExecStart = new ProcessStartInfo(_psExecDotExe, arguments);
+            // start PSEXEC !!! By its full path: Mono starts a file named by a relative path only
+            // when the file is marked executable, and the extracted file is not.
+            ProcessStartInfo psExecStart = new ProcessStartInfo(Path.GetFullPath(_psExecDotExe), arguments);
             psExecStart.CreateNoWindow = true;
             psExecStart.RedirectStandardError = true;
             psExecStart.RedirectStandardOutput = true;

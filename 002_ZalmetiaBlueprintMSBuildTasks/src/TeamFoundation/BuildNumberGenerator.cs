@@ -21,7 +21,7 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks.TeamFoundation
 	{
 		#region Constants
 		
-		private const string _buildComponentOfVersionNumberDateFormat = "yMMdd";
+		private const string _buildComponentOfVersionNumberDateFormat = "MMdd";
 		private const string _buildComponentOfBuildNumberDayNumberFormat = "000";
 		private const string _defaultBuildLabelSeparator = "-";
 		private const string _versionRegEx = "[0-9]{1,}.[0-9]{1,}.[0-9]{1,}.[0-9]{1,}$";
@@ -507,8 +507,7 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks.TeamFoundation
 			int buildComponentOfBuildNumber3 = BuildNumberGenerator.ParseVersionComponent(versionComponents[3]);
 
 			// So now we can see if the date in the Build Number matches the current date.
-			int buildComponentOfVersionNumberFromDate = int.Parse(date.ToString(BuildNumberGenerator._buildComponentOfVersionNumberDateFormat,
-				CultureInfo.CurrentCulture), CultureInfo.CurrentCulture);
+			int buildComponentOfVersionNumberFromDate = int.Parse(BuildNumberGenerator.GetBuildComponentOfVersionNumberFromDate(date), CultureInfo.CurrentCulture);
 
 			if (buildComponentOfVersionNumber == buildComponentOfVersionNumberFromDate)
 			{
@@ -665,7 +664,8 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks.TeamFoundation
 		}
 
 		/// <summary>
-		/// This method will extract the version component from the specified date.
+		/// This method will extract the version component from the specified date: one digit for the
+		/// year of the decade, then the month and the day (MMdd).
 		/// </summary>
 		/// <param name="date">
 		/// The <see cref="DateTime"/> instance to extract the version component from.
@@ -675,7 +675,7 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks.TeamFoundation
 		/// </returns>
 		private static string GetBuildComponentOfVersionNumberFromDate(DateTime date)
 		{
-			return date.ToString(BuildNumberGenerator._buildComponentOfVersionNumberDateFormat, CultureInfo.CurrentCulture);
+			return (date.Year % 10).ToString(CultureInfo.CurrentCulture) + date.ToString(BuildNumberGenerator._buildComponentOfVersionNumberDateFormat, CultureInfo.CurrentCulture);
 		}
 
 		#endregion

@@ -63,7 +63,8 @@ namespace Zalmetia.Blueprint.MSBuild
             // The expanded value is the Common7\Tools folder. The IDE folder is reached from it
             // through a relative step, not looked up directly.
             string ideFolderPath = Environment.ExpandEnvironmentVariables(EnvironmentVariables.VS80COMNTOOLS);
-            if(string.IsNullOrEmpty(ideFolderPath))
+            // An unset variable is handed back unchanged, percent signs and all.
+            if(string.IsNullOrEmpty(ideFolderPath) || ideFolderPath == EnvironmentVariables.VS80COMNTOOLS)
             {
                 string errorMessage = string.Format(CultureInfo.CurrentCulture, 
                     "The environment variable '{0}' does not exist. Visual Studio 2005 is likely to not be installed.",
