@@ -12,5 +12,7 @@ if [ ! -e /usr/lib/mono/2.0/bin/sn.exe ]; then
     cp /usr/lib/mono/4.5/sn.exe /usr/lib/mono/2.0/bin/sn.exe
 fi
 export MONO_IOMAP=all
+# Mono's file dialog (part 001's tests) hangs when the folder it remembers in mwf_config is gone.
+rm -f ~/.mono/mwf_config
 dotnet build Zalmetia.Blueprint.slnx
 xvfb-run -a dotnet test Zalmetia.Blueprint.slnx --no-build
