@@ -65,21 +65,21 @@ namespace Zalmetia.Blueprint.TeamFoundation.Tests
         public void BuildStoreAnswersFromTheRecordedBuilds()
         {
             Seed("builds.xml", "<Builds>"
-                + "<Build TeamProject='Alpha' BuildType='CI' BuildNumber='CI_3' Status='Failed' StartTime='2024-03-03T00:00:00' />"
-                + "<Build TeamProject='Alpha' BuildType='CI' BuildNumber='CI_1' Status='Succeeded' StartTime='2024-03-01T00:00:00' />"
-                + "<Build TeamProject='Alpha' BuildType='Setup' BuildNumber='Setup_2' Status='Succeeded' StartTime='2024-03-02T00:00:00' />"
+                + "<Build TeamProject='Sirius Ops' BuildType='CI' BuildNumber='CI_3' Status='Failed' StartTime='2024-03-03T00:00:00' />"
+                + "<Build TeamProject='Sirius Ops' BuildType='CI' BuildNumber='CI_1' Status='Succeeded' StartTime='2024-03-01T00:00:00' />"
+                + "<Build TeamProject='Sirius Ops' BuildType='Setup' BuildNumber='Setup_2' Status='Succeeded' StartTime='2024-03-02T00:00:00' />"
                 + "<Build TeamProject='Beta' BuildType='CI' BuildNumber='CI_9' Status='Succeeded' StartTime='2024-03-09T00:00:00' /></Builds>");
             var store = new BuildStoreFacade(Server());
 
-            Assert.Equal(new[] { "CI_1", "CI_3" }, store.GetListOfBuildNumbers("Alpha", "CI"));
-            Assert.Equal(new[] { "CI_3", "Setup_2" }, store.GetMostRecentBuildNumbers("Alpha", new[] { "CI", "Setup" }, 2));
-            Assert.False(store.LastBuildSucceeded("Alpha", "CI"));
-            Assert.True(store.LastBuildSucceeded("Alpha", "Setup"));
-            Assert.Equal(new DateTime(2024, 3, 3), store.GetDateOfLastBuild("Alpha", "CI"));
-            Assert.Equal(DateTime.MinValue, store.GetDateOfLastBuild("Alpha", "Docs"));
-            Assert.NotEqual(store.GetBuildUri("Alpha", "CI_1"), store.GetBuildUri("Alpha", "CI_3"));
-            Assert.Throws<BlueprintException>(() => store.GetBuildUri("Alpha", "CI_9"));
-            store.UpdateBuildLogLocation("Alpha", "CI_1", "/logs/CI_1.txt");
+            Assert.Equal(new[] { "CI_1", "CI_3" }, store.GetListOfBuildNumbers("Sirius Ops", "CI"));
+            Assert.Equal(new[] { "CI_3", "Setup_2" }, store.GetMostRecentBuildNumbers("Sirius Ops", new[] { "CI", "Setup" }, 2));
+            Assert.False(store.LastBuildSucceeded("Sirius Ops", "CI"));
+            Assert.True(store.LastBuildSucceeded("Sirius Ops", "Setup"));
+            Assert.Equal(new DateTime(2024, 3, 3), store.GetDateOfLastBuild("Sirius Ops", "CI"));
+            Assert.Equal(DateTime.MinValue, store.GetDateOfLastBuild("Sirius Ops", "Docs"));
+            Assert.NotEqual(store.GetBuildUri("Sirius Ops", "CI_1"), store.GetBuildUri("Sirius Ops", "CI_3"));
+            Assert.Throws<BlueprintException>(() => store.GetBuildUri("Sirius Ops", "CI_9"));
+            store.UpdateBuildLogLocation("Sirius Ops", "CI_1", "/logs/CI_1.txt");
             Assert.Contains("LogLocation=\"/logs/CI_1.txt\"", State("builds.xml"));
         }
 

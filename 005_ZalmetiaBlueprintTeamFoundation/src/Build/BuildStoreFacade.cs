@@ -49,7 +49,7 @@ namespace Zalmetia.Blueprint.TeamFoundation.Build
 
         public void UpdateBuildLogLocation(string teamProjectName, string buildNumber, string logLocation)
         {
-            _buildStore.UpdateLogLocation(GetBuildUri(teamProjectName, buildNumber).ToString(), logLocation);
+            _buildStore.UpdateLogLocation(GetBuildUri(teamProjectName, buildNumber).OriginalString, logLocation);
         }
 
         public Uri GetBuildUri(string teamProjectName, string buildNumber)
