@@ -40,7 +40,7 @@ internal static class Program
                         buildStore.IsTeamBuildRunning(teamProject.Name, buildType), buildStore.LastBuildSucceeded(teamProject.Name, buildType),
                         buildStore.GetDateOfLastBuild(teamProject.Name, buildType));
                 }
-                if (buildNumber != null)
+                if (buildNumber != null && teamProject.Name == eventDocument.DocumentElement["TeamProject"].InnerText)
                 {
                     Console.WriteLine("  build {0} is {1}", buildNumber.InnerText, buildStore.GetBuildUri(teamProject.Name, buildNumber.InnerText));
                 }
