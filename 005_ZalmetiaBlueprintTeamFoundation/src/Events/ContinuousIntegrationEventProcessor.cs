@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Xml;
@@ -54,7 +55,7 @@ namespace Zalmetia.Blueprint.TeamFoundation.Events
             {
                 bool shouldBuild = false;
                 int changeExcludedServerCount = 0;
-                System.Collections.Generic.HashSet<XmlNode> excludedServerItems = new System.Collections.Generic.HashSet<XmlNode>();
+                HashSet<XmlNode> excludedServerItems = new HashSet<XmlNode>();
                 
                 string xpathAllServerItems = string.Format(CultureInfo.CurrentCulture, "CheckinEvent/Artifacts/Artifact[@ServerItem != '']");
                 int serverItemCount = checkinEventXml.SelectNodes(xpathAllServerItems).Count;
