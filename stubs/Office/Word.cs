@@ -47,14 +47,9 @@ namespace Microsoft.Office.Interop.Word
     {
         private readonly List<Document> _open = new List<Document>();
 
-        /// <summary>A new blank document; the stand-in has no templates.</summary>
+        /// <summary>A new blank document.</summary>
         public Document Add(ref object template, ref object newTemplate, ref object documentType, ref object visible)
         {
-            if (template != Type.Missing)
-            {
-                throw new NotSupportedException("The Word stand-in makes blank documents only.");
-            }
-
             Document document = new Document(this);
             _open.Add(document);
             return document;

@@ -18,7 +18,7 @@
 // registration.xml (the registration service):
 //   <RegistrationEntries><RegistrationEntry Type="Build" /></RegistrationEntries>
 // versioncontrol.xml (version control labels; Item is the server path the label was applied to):
-//   <Labels><Label Name="V1.0" Item="$/Alpha/Main" Owner="DOMAIN\user" LastModifiedDate="2024-03-01T10:00:00" /></Labels>
+//   <Labels><Label Name="V1.0" Item="$/Alpha/Main" LastModifiedDate="2024-03-01T10:00:00" /></Labels>
 // workitems.xml (the work item store: team projects, their work item types, and the saved work items):
 //   <WorkItemStore>
 //     <Project Name="Alpha"><WorkItemType Name="Bug" /><WorkItemType Name="Task" /></Project>

@@ -20,15 +20,14 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
     public class VersionControlLabel
     {
         public string Name;
-        public string OwnerName;
         public System.DateTime LastModifiedDate;
     }
 
     public class VersionControlServer
     {
         /// <summary>
-        /// The labels applied to the filter item or to items under it, oldest first. A null name,
-        /// owner or filter item matches every label; the labels here have no scope and carry no items.
+        /// The labels applied to the filter item or to items under it, oldest first. A null filter item
+        /// matches every label; the labels here have no scope and carry no items.
         /// </summary>
         public VersionControlLabel[] QueryLabels(string labelName, string labelScope, string owner, bool includeItems, string filterItem, VersionSpec versionFilterItem)
         {
@@ -36,13 +35,10 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
             foreach (XmlElement element in StateFolder.Load("versioncontrol.xml", "Labels").DocumentElement.SelectNodes("Label"))
             {
                 string item = element.GetAttribute("Item");
-                if ((labelName == null || element.GetAttribute("Name") == labelName)
-                    && (owner == null || element.GetAttribute("Owner") == owner)
-                    && (filterItem == null || item == filterItem || item.StartsWith(filterItem.TrimEnd('/') + "/", System.StringComparison.Ordinal)))
+                if (filterItem == null || item == filterItem || item.StartsWith(filterItem.TrimEnd('/') + "/", System.StringComparison.Ordinal))
                 {
                     VersionControlLabel label = new VersionControlLabel();
                     label.Name = element.GetAttribute("Name");
-                    label.OwnerName = element.GetAttribute("Owner");
                     label.LastModifiedDate = StateFolder.ReadDate(element, "LastModifiedDate");
                     labels.Add(label);
                 }

@@ -151,23 +151,10 @@ namespace Microsoft.Office.Interop.Excel
             }
         }
 
-        /// <summary>Sets the worksheet's auto filter on this range; criteria left Missing filter nothing out.</summary>
+        /// <summary>Sets the worksheet's auto filter on this range.</summary>
         public void AutoFilter(object field, object criteria1, XlAutoFilterOperator @operator, object criteria2, object visibleDropDown)
         {
-            List<string> attributes = new List<string> { "range", Address(false, false), "field", Convert.ToString(field, CultureInfo.InvariantCulture), "operator", @operator.ToString() };
-            if (criteria1 != Type.Missing)
-            {
-                attributes.AddRange(new[] { "criteria1", Convert.ToString(criteria1, CultureInfo.InvariantCulture) });
-            }
-
-            if (criteria2 != Type.Missing)
-            {
-                attributes.AddRange(new[] { "criteria2", Convert.ToString(criteria2, CultureInfo.InvariantCulture) });
-            }
-
-            bool dropDown = visibleDropDown == Type.Missing || Convert.ToBoolean(visibleDropDown, CultureInfo.InvariantCulture);
-            attributes.AddRange(new[] { "visibleDropDown", dropDown.ToString() });
-            _worksheet.SetFilter(attributes.ToArray());
+            _worksheet.SetFilter("range", Address(false, false), "field", Convert.ToString(field, CultureInfo.InvariantCulture), "operator", @operator.ToString(), "visibleDropDown", Convert.ToBoolean(visibleDropDown, CultureInfo.InvariantCulture).ToString());
         }
 
         public void Select()

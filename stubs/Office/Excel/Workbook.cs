@@ -13,7 +13,7 @@
 //       <textBox name="TextBox 2" orientation="msoTextOrientationHorizontal" left=".." top=".." width=".." height="..">text</textBox>
 //     </worksheet>
 //   </workbook>
-// Positions and sizes are in points. A picture saved with the document holds its image; one only linked, its link alone.
+// Positions and sizes are in points. A picture holds its image, and its link where it came from a file.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -85,14 +85,9 @@ namespace Microsoft.Office.Interop.Excel
     {
         private readonly List<Workbook> _open = new List<Workbook>();
 
-        /// <summary>A new blank workbook; the stand-in has no templates.</summary>
+        /// <summary>A new blank workbook.</summary>
         public Workbook Add(object template)
         {
-            if (template != Type.Missing)
-            {
-                throw new NotSupportedException("The Excel stand-in makes blank workbooks only.");
-            }
-
             Workbook workbook = new Workbook(this);
             _open.Add(workbook);
             return workbook;

@@ -92,10 +92,9 @@ namespace Microsoft.Office.Interop.Excel
             return cell2 == Type.Missing ? first : first.Span(Range.Parse(this, cell2));
         }
 
-        /// <summary>Puts the clipboard's picture at the destination, or else at the selection.</summary>
+        /// <summary>Puts the clipboard's picture at the selection.</summary>
         public void Paste(object destination, object link)
         {
-            Range target = destination as Range ?? _selection;
             using (Image image = ClipboardImage())
             {
                 if (image == null)
@@ -103,7 +102,7 @@ namespace Microsoft.Office.Interop.Excel
                     throw new COMException("Paste method of Worksheet class failed: the clipboard holds no picture.");
                 }
 
-                Shape picture = AddShape("Picture", target.Left, target.Top, image.Width * 72f / Dpi(image.HorizontalResolution), image.Height * 72f / Dpi(image.VerticalResolution));
+                Shape picture = AddShape("Picture", _selection.Left, _selection.Top, image.Width * 72f / Dpi(image.HorizontalResolution), image.Height * 72f / Dpi(image.VerticalResolution));
                 picture.Image = ToPng(image);
             }
         }
@@ -278,14 +277,14 @@ namespace Microsoft.Office.Interop.Excel
             _worksheet = worksheet;
         }
 
-        /// <summary>A picture from an image file, linked to the file, saved with the workbook, or both.</summary>
+        /// <summary>A picture from an image file, linked to the file and saved with the workbook.</summary>
         public Shape AddPicture(string filename, MsoTriState linkToFile, MsoTriState saveWithDocument, float left, float top, float width, float height)
         {
             using (Image image = Image.FromFile(filename))
             {
                 Shape picture = _worksheet.AddShape("Picture", left, top, width, height);
-                picture.Image = saveWithDocument == MsoTriState.msoFalse ? null : Worksheet.ToPng(image);
-                picture.Link = linkToFile == MsoTriState.msoFalse ? null : Path.GetFullPath(filename);
+                picture.Image = Worksheet.ToPng(image);
+                picture.Link = Path.GetFullPath(filename);
                 return picture;
             }
         }
