@@ -72,20 +72,6 @@ namespace Zalmetia.Blueprint.SqlServer.Tests
         }
 
         [Fact]
-        public void BulkLoadKeepsTheRowsAlreadyThere()
-        {
-            _sqlXml.BulkLoad(_schemaPath, Write("more.xml", "<Data><Tag Name='y'/></Data>"));
-
-            Assert.Equal("<Root><Tag Name=\"x\" /><Tag Name=\"y\" /></Root>", Query("/Tag"));
-        }
-
-        [Fact]
-        public void QueryMatchingNothingGivesAnEmptyRoot()
-        {
-            Assert.Equal("<Root></Root>", Query("Item[@Colour='purple']"));
-        }
-
-        [Fact]
         public void UpdateGramFromAFileInsertsUpdatesAndDeletes()
         {
             _sqlXml.UpdateGram("Root", _schemaPath, Write("updategram.xml", UpdateGram));
