@@ -24,6 +24,7 @@ internal static class Program
         eventDocument.LoadXml(eventXml);
         XmlElement committer = eventDocument.DocumentElement["Committer"];
         XmlElement buildNumber = eventDocument.DocumentElement["Id"];
+        XmlElement eventTeamProject = eventDocument.DocumentElement["TeamProject"];
 
         TeamFoundationConfig configuration = GenericSingleton<ConfigurationSettings>.Instance.TeamFoundationConfiguration;
         foreach (TeamProjectConfig teamProject in configuration.TeamProjects)
@@ -40,7 +41,7 @@ internal static class Program
                         buildStore.IsTeamBuildRunning(teamProject.Name, buildType), buildStore.LastBuildSucceeded(teamProject.Name, buildType),
                         buildStore.GetDateOfLastBuild(teamProject.Name, buildType));
                 }
-                if (buildNumber != null && teamProject.Name == eventDocument.DocumentElement["TeamProject"].InnerText)
+                if (buildNumber != null && teamProject.Name == eventTeamProject.InnerText)
                 {
                     Console.WriteLine("  build {0} is {1}", buildNumber.InnerText, buildStore.GetBuildUri(teamProject.Name, buildNumber.InnerText));
                 }
