@@ -69,7 +69,7 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks
                     assemblyName, requiredCoverage, actualCoverage);
 
                     // An error is logged and the loop continues, so every assembly is reported in
-                    // one run.
+                    // one run, and the task fails at the end.
                     Log.LogError(coverageFailureMessage);
                 }
                 else
@@ -83,7 +83,7 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks
             }
             
             
-            return true;
+            return !Log.HasLoggedErrors;
         }
 
         /// <summary>

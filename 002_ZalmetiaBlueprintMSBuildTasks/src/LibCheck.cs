@@ -109,7 +109,7 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks
 
             // Do the comparison !!! 
             string compareLibCheckArgs = string.Format(CultureInfo.CurrentCulture,
-                "-compare {0} {1} -out {2}", FirstStoreFilesDirectory, SecondStoreFilesDirectory, ComparisonOutputDirectory);
+                "-compare \"{0}\" \"{1}\" -out \"{2}\"", FirstStoreFilesDirectory, SecondStoreFilesDirectory, ComparisonOutputDirectory);
             
             // The comparison reads both stores written above, so it runs only after both store
             // steps succeed.
@@ -188,26 +188,30 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks
             startInfo.CreateNoWindow = true;
             startInfo.UseShellExecute = false;
 
-            // Hook up the output and get the what we need !!!
-            Process libProcess = System.Diagnostics.Process.Start(startInfo);
-            string standardOutput = libProcess.StandardOutput.ReadToEnd();
-            string errorOutput = libProcess.StandardError.ReadToEnd();
-            libProcess.WaitForExit();
-
-            // Dump LibCheck output to console !!!
-            Console.WriteLine(standardOutput);
-            Log.LogMessage(standardOutput);
-
-            // Was an error found !!!
-            if (libProcess.ExitCode != 0)
+            // Hook up the output and get the what we need !!! Standard error is read alongside
+            // standard output, so neither pipe fills and stalls LibCheck.
+            using (Process libProcess = System.Diagnostics.Process.Start(startInfo))
             {
-                // A nonzero exit code is the only failure signal. Error output is logged only in
-                // that case.
-                Console.WriteLine(errorOutput);
-                Log.LogError(errorOutput);
-                return false;
+                System.Threading.Tasks.Task<string> errorRead = libProcess.StandardError.ReadToEndAsync();
+                string standardOutput = libProcess.StandardOutput.ReadToEnd();
+                string errorOutput = errorRead.Result;
+                libProcess.WaitForExit();
+
+                // Dump LibCheck output to console !!!
+                Console.WriteLine(standardOutput);
+                Log.LogMessage(standardOutput);
+
+                // Was an error found !!!
+                if (libProcess.ExitCode != 0)
+                {
+                    // A nonzero exit code is the only failure signal. Error output is logged only in
+                    // that case.
+                    Console.WriteLine(errorOutput);
+                    Log.LogError(errorOutput);
+                    return false;
+                }
+                return true;
             }
-            return true;
         }
     }
 }

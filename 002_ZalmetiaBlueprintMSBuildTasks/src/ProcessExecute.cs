@@ -117,28 +117,36 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks
             psExecStart.RedirectStandardError = true;
             psExecStart.RedirectStandardOutput = true;
             psExecStart.UseShellExecute = false;
-            Process psExecProcess = Process.Start(psExecStart);
-
-            // wait for psexec to run command. It might already have completed
-            string standardOutput = psExecProcess.StandardOutput.ReadToEnd();
-
-            string errorOutput = psExecProcess.StandardError.ReadToEnd();
-            psExecProcess.WaitForExit();
-            
-            // log output and possible errors from psexec !!!
-            Console.WriteLine(standardOutput);
-            Log.LogMessage(standardOutput);
-
-            // A nonzero exit code is logged as an error. The task still returns true.
-            if (psExecProcess.ExitCode != 0)
+            try
             {
-                Console.WriteLine(errorOutput);
-                Log.LogError(errorOutput);
-            }
+                using (Process psExecProcess = Process.Start(psExecStart))
+                {
+                    // wait for psexec to run command. It might already have completed. Standard
+                    // error is read alongside standard output, so neither pipe fills and stalls it.
+                    System.Threading.Tasks.Task<string> errorRead = psExecProcess.StandardError.ReadToEndAsync();
+                    string standardOutput = psExecProcess.StandardOutput.ReadToEnd();
 
-            // Removes the extracted PsExec.exe once the process has exited.
-            Cleanup();
-            return true;
+                    string errorOutput = errorRead.Result;
+                    psExecProcess.WaitForExit();
+
+                    // log output and possible errors from psexec !!!
+                    Console.WriteLine(standardOutput);
+                    Log.LogMessage(standardOutput);
+
+                    // A nonzero exit code is logged as an error, and the task fails.
+                    if (psExecProcess.ExitCode != 0)
+                    {
+                        Console.WriteLine(errorOutput);
+                        Log.LogError(errorOutput);
+                    }
+                }
+            }
+            finally
+            {
+                // Removes the extracted PsExec.exe once the process has exited, or failed.
+                Cleanup();
+            }
+            return !Log.HasLoggedErrors;
         }
 
 

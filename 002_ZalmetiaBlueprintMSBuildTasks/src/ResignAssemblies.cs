@@ -137,7 +137,7 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks
 				}
 			}
 
-			return true;
+			return !Log.HasLoggedErrors;
 		}
 		
 		#endregion
@@ -187,22 +187,26 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks
 			startInfo.RedirectStandardOutput = true;
 			startInfo.UseShellExecute = false;
 
-			// Start the process.
-			System.Diagnostics.Process process = System.Diagnostics.Process.Start(startInfo);
-			string standardOutput = process.StandardOutput.ReadToEnd();
-			string standardError = process.StandardError.ReadToEnd();
-
-			process.WaitForExit();
-
-			System.Console.WriteLine(standardOutput);
-
-			Log.LogMessage(standardOutput);
-
-			if (process.ExitCode != 0)
+			// Start the process. Standard error is read alongside standard output, so neither pipe
+			// fills and stalls SN.exe.
+			using (System.Diagnostics.Process process = System.Diagnostics.Process.Start(startInfo))
 			{
-				System.Console.WriteLine(standardError);
+				System.Threading.Tasks.Task<string> errorRead = process.StandardError.ReadToEndAsync();
+				string standardOutput = process.StandardOutput.ReadToEnd();
+				string standardError = errorRead.Result;
 
-				Log.LogError(standardError);
+				process.WaitForExit();
+
+				System.Console.WriteLine(standardOutput);
+
+				Log.LogMessage(standardOutput);
+
+				if (process.ExitCode != 0)
+				{
+					System.Console.WriteLine(standardError);
+
+					Log.LogError(standardError);
+				}
 			}
 		}
 

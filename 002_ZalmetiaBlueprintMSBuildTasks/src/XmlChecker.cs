@@ -174,7 +174,7 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks
 
         /// <summary>
         /// Paths with no * are passed through without an existence check, so a missing file fails
-        /// later in XmlDocument.Load. A wildcard is only allowed after the last backslash.
+        /// later in XmlDocument.Load. A wildcard is only allowed after the last slash.
         /// </summary>
         private static Collection<String> GetAllFiles(Collection<String> filePaths)
         {
@@ -185,15 +185,15 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks
                 if (filePath.Contains(@"*"))
                 {
                     // Example: for C:\site\*.config, the folder is "C:\site\" and the mask is
-                    // "*.config". A wildcard path with no backslash gives an empty folder, and
-                    // Directory.GetFiles throws on that.
-                    Int32 lastBackSlashPosition = filePath.LastIndexOf(@"\");
+                    // "*.config". A forward slash splits it too, and a bare mask searches the
+                    // current folder.
+                    Int32 lastBackSlashPosition = filePath.LastIndexOfAny(new Char[] { '\\', '/' });
 
                     String filePathWithNoWildcards = filePath.Substring(0, lastBackSlashPosition + 1);
                     String searchMask = filePath.Substring(lastBackSlashPosition + 1);
 
                     // AllDirectories means every subfolder of the base folder is searched as well.
-                    String[] allFilePathsWithMaskApplied = Directory.GetFiles(filePathWithNoWildcards, searchMask, SearchOption.AllDirectories);
+                    String[] allFilePathsWithMaskApplied = Directory.GetFiles(filePathWithNoWildcards.Length == 0 ? "." : filePathWithNoWildcards, searchMask, SearchOption.AllDirectories);
 
                     foreach (String item in allFilePathsWithMaskApplied)
                     {

@@ -140,7 +140,7 @@ namespace Zalmetia.Blueprint.MSBuild.Tests
             poor.SetMetadata("RequiredCodeCoverage", "30");
             task.CoverageSettings = new ITaskItem[] { good, poor };
 
-            task.Execute();
+            Assert.False(task.Execute());
 
             Assert.Single(_runner.Errors);
             Assert.Contains("'Poor' failed. The required code coverage was 30% but the actual code coverage was 29%", _runner.Errors[0].Message);

@@ -89,12 +89,13 @@ namespace Zalmetia.Blueprint.MSBuild.Tests
         [Fact]
         public void BuildNumberGeneratorRestartsTheCountOnANewDay()
         {
-            SeedBuilds("Shop-1.0.40301.7");
+            SeedBuilds("Shop-1.0.105.7");
 
             BuildNumberGenerator task = Generator();
             Assert.True(task.Execute());
 
-            Assert.Equal("1.0.40301.7", task.PreviousBuildNumber);
+            Assert.Equal("1.0.105.7", task.PreviousBuildNumber);
+            Assert.Equal("1.0.0005.7", task.PreviousVersionNumber);
             Assert.Equal("1.0." + _today + ".0", task.NewBuildNumber);
         }
 

@@ -31,7 +31,7 @@ namespace Zalmetia.Blueprint.MSBuild.Tests
             task.SecondAssembliesDirectory = Path.GetDirectoryName(_runner.Compile(Path.Combine(_runner.Folder, "v2", "Demo.dll"), _widgetV2));
             task.FirstStoreFilesDirectory = "one";
             task.SecondStoreFilesDirectory = "two";
-            task.ComparisonOutputDirectory = "out";
+            task.ComparisonOutputDirectory = "compare out";
             return task;
         }
 
@@ -42,7 +42,7 @@ namespace Zalmetia.Blueprint.MSBuild.Tests
 
             Assert.True(LibCheck(first).Execute(), _runner.Log);
 
-            string report = File.ReadAllText(Path.Combine(_runner.Folder, "work", "out", "onetotwo.txt"));
+            string report = File.ReadAllText(Path.Combine(_runner.Folder, "work", "compare out", "onetotwo.txt"));
             Assert.Contains("- Demo.dll: Demo.Widget :: Void Stop()", report);
             Assert.Contains("+ Demo.dll: Demo.Gadget", report);
             Assert.DoesNotContain("Spin", report);
@@ -81,10 +81,17 @@ namespace Zalmetia.Blueprint.MSBuild.Tests
         }
 
         [Fact]
-        public void ProcessExecuteLogsAnUnreachableMachineAndThrowsForAUserWithoutPassword()
+        public void ProcessExecuteFailsWithTheErrorsOfAnUnreachableMachineOrAFailedCommandAndThrowsForAUserWithoutPassword()
         {
-            Assert.True(ProcessExecute("elsewhere", null).Execute());
+            Assert.False(ProcessExecute("elsewhere", null).Execute());
             Assert.Contains("'elsewhere' cannot be reached", _runner.Errors[0].Message);
+
+            ProcessExecute noisy = ProcessExecute(null, null);
+            noisy.Command = "sh -c \"yes refused | head -n 20000 >&2; exit 3\"";
+            System.Threading.Tasks.Task<bool> run = System.Threading.Tasks.Task.Run(() => noisy.Execute());
+            Assert.True(run.Wait(TimeSpan.FromMinutes(1)), "ProcessExecute hangs on a full standard error.");
+            Assert.False(run.Result);
+            Assert.StartsWith("refused\nrefused", _runner.Errors[1].Message);
 
             Assert.Throws<BlueprintException>(() => ProcessExecute(null, "builder").Execute());
             File.Delete("PsExec.exe");

@@ -99,19 +99,26 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks.Sandcastle
 				startInfo.RedirectStandardOutput = true;
 				startInfo.UseShellExecute = false;
 
-				Process process = System.Diagnostics.Process.Start(startInfo);
-				Console.WriteLine(process.StandardOutput.ReadToEnd());
-
-				process.WaitForExit();
-
-				if(process.ExitCode != 0)
+				// Standard error is read alongside standard output, so neither pipe fills and stalls
+				// the tool.
+				using (Process process = System.Diagnostics.Process.Start(startInfo))
 				{
-					Console.WriteLine(process.StandardError.ReadToEnd());
-				}
+					System.Threading.Tasks.Task<string> errorRead = process.StandardError.ReadToEndAsync();
+					Console.WriteLine(process.StandardOutput.ReadToEnd());
 
-				if (process.ExitCode != 0)
-				{
-					return false;
+					process.WaitForExit();
+
+					if(process.ExitCode != 0)
+					{
+						string errorOutput = errorRead.Result;
+						Console.WriteLine(errorOutput);
+						Log.LogError(errorOutput);
+					}
+
+					if (process.ExitCode != 0)
+					{
+						return false;
+					}
 				}
 			}
 

@@ -434,17 +434,14 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks.TeamFoundation
 			string buildLabel = null;
 			string versionRegEx = BuildNumberGenerator._versionRegEx;
 			string regEx = string.Format(CultureInfo.CurrentCulture, "^{0}{1}{2}",
-				this.BuildLabelPrefix, this.BuildLabelSeparator, versionRegEx);
+				Regex.Escape(this.BuildLabelPrefix), Regex.Escape(this.BuildLabelSeparator), versionRegEx);
 
 			foreach (string buildNumber in buildNumbers)
 			{
 				string resultMessage = string.Format(CultureInfo.CurrentCulture, "Examining Build" +
 					" Number '{0}'.", buildNumber);
 					
-				if (base.Log.TaskResources != null)	// Defensive Paranoia
-				{
-					base.Log.LogMessage(resultMessage);
-				}
+				base.Log.LogMessage(resultMessage);
 
 				buildLabel = Regex.Match(buildNumber, regEx).Value;
 
@@ -453,10 +450,7 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks.TeamFoundation
 					resultMessage = string.Format(CultureInfo.CurrentCulture, "Build Number '{0}'" +
 						" matches form factor.", buildNumber);
 
-					if (base.Log.TaskResources != null)	// Defensive Paranoia
-					{
-						base.Log.LogMessage(resultMessage);
-					}
+					base.Log.LogMessage(resultMessage);
 
 					break;
 				}
@@ -569,14 +563,15 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks.TeamFoundation
 			DateTime date;
 			string dayOfYear;
 
-			version = buildComponentOfVersionNumber.ToString(CultureInfo.CurrentCulture);
+			// Five digits, so a year of the decade of 0 keeps its place.
+			version = buildComponentOfVersionNumber.ToString("00000", CultureInfo.CurrentCulture);
 
 			// The full year is the current decade followed by the first digit of the version component.
 			century = DateTime.Now.Year.ToString(CultureInfo.CurrentCulture).Substring(0, 3) +
 				version.Substring(0, 1);
 
 			// The year of the decade is the first digit of the version component.
-			yearOfYear = buildComponentOfVersionNumber.ToString(CultureInfo.CurrentCulture).Substring(0, 1);
+			yearOfYear = version.Substring(0, 1);
 
 			// Parse out the full year.
 			yearOfCentury = int.Parse(century, CultureInfo.CurrentCulture);
