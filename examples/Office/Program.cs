@@ -35,8 +35,6 @@ internal static class Program
         workbook.InsertValue("A5", "Checked by the example");
         workbook.ApplyNumberFormat("C2", "C4", "#,##0.00");
         workbook.CreateAutoFilter("A1", "D4");
-        // CreateAutoFilter writes 0 into the range's first cell: put the heading back.
-        workbook.InsertValue("A1", "Region");
         workbook.AutoFitColumn(0);
         Console.WriteLine("Cell at row 4, column 3 (zero based): " + workbook.GetCellAddress(3, 2));
         CellIndex index = workbook.GetCellIndex("D4");

@@ -72,7 +72,7 @@ namespace Zalmetia.Blueprint.Office.Tests
             XElement sheet = XDocument.Load(path).Root.Elements("worksheet").Single();
             Assert.Equal("Data", (string)sheet.Attribute("name"));
             Func<string, XElement> cell = address => sheet.Elements("cell").Single(c => (string)c.Attribute("address") == address);
-            Assert.Equal("0", cell("A1").Value);
+            Assert.Equal("Name", cell("A1").Value);
             Assert.Equal("7.00", (string)cell("B2").Attribute("text"));
             Assert.Equal("longest name here", cell("A3").Value);
             Assert.Equal("1,234.50", (string)cell("B3").Attribute("text"));
@@ -82,7 +82,7 @@ namespace Zalmetia.Blueprint.Office.Tests
 
             XElement[] pictures = sheet.Elements("picture").ToArray();
             Assert.Equal(3, pictures.Length);
-            Assert.Equal(new[] { "10", "20", "40", "20" }, Bounds(pictures[1]));
+            Assert.Equal(new[] { "10", "20", "30", "15" }, Bounds(pictures[1]));
             Assert.Equal(new[] { "30", "40", "50", "60" }, Bounds(pictures[2]));
             using (Image pasted = Image.FromStream(new MemoryStream(Convert.FromBase64String(pictures[0].Value))))
             {

@@ -257,9 +257,6 @@ namespace Zalmetia.Blueprint.Office.Excel {
         /// <param name="rangeStartCellName">The start cell in the range to filter.</param>
         /// <param name="rangeEndCellName">The end cell in the range to filter.</param>
         public void CreateAutoFilter(string rangeStartCellName, string rangeEndCellName) {
-            Excel::Range cell1 = CurrentWorksheet.get_Range(rangeStartCellName, rangeStartCellName);
-            cell1.Value2 = 0;
-
             Excel::Range range = CurrentWorksheet.get_Range(rangeStartCellName, rangeEndCellName);
             range.AutoFilter(1, Missing.Value, Excel::XlAutoFilterOperator.xlAnd, Missing.Value, true);
         }
@@ -308,8 +305,11 @@ namespace Zalmetia.Blueprint.Office.Excel {
             System.Drawing.Image image = System.Drawing.Image.FromFile(pathToImage);
             GraphicsUnit gUnit = GraphicsUnit.Point;
             RectangleF rectangle = image.GetBounds(ref gUnit);
+            // The bounds come back in pixels; at the image's resolution, 72 points make an inch.
+            float width = rectangle.Width * 72 / image.HorizontalResolution;
+            float height = rectangle.Height * 72 / image.VerticalResolution;
             image.Dispose();
-            this.InsertImage(pathToImage, left, top, rectangle.Width, rectangle.Height);
+            this.InsertImage(pathToImage, left, top, width, height);
         }
 
         /// <summary>
@@ -367,11 +367,14 @@ namespace Zalmetia.Blueprint.Office.Excel {
         /// </summary>
         /// <param name="path">The path on the file system to store the binary excel worksheet to.</param>
         public void Save(string path) {
-            ExcelWorkbook.SaveAs(path, Excel::XlFileFormat.xlWorkbookNormal, null, null, false, false, Excel::XlSaveAsAccessMode.xlNoChange, false, false, null, null, null);
-            ExcelWorkbook.Close(null, null, null);
-            Application.Workbooks.Close();
-
-            this.Quit();
+            try {
+                ExcelWorkbook.SaveAs(path, Excel::XlFileFormat.xlWorkbookNormal, null, null, false, false, Excel::XlSaveAsAccessMode.xlNoChange, false, false, null, null, null);
+                ExcelWorkbook.Close(null, null, null);
+                Application.Workbooks.Close();
+            }
+            finally {
+                this.Quit();
+            }
         }
 
         /// <summary>

@@ -71,9 +71,13 @@ namespace Zalmetia.Blueprint.Office.Word {
        public void Save(string path) {
            object missing = Missing.Value;
            object documentPath = path;
-           WordDocument.SaveAs(ref documentPath, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing);
-           WordDocument.Close(ref missing, ref missing, ref missing);
-           Application.Quit(ref missing, ref missing, ref missing);
+           try {
+               WordDocument.SaveAs(ref documentPath, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing);
+               WordDocument.Close(ref missing, ref missing, ref missing);
+           }
+           finally {
+               Application.Quit(ref missing, ref missing, ref missing);
+           }
        }
 
        #endregion
