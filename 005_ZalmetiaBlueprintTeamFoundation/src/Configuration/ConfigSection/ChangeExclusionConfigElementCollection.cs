@@ -59,8 +59,9 @@ namespace Zalmetia.Blueprint.TeamFoundation.Configuration.ConfigSection
         /// </summary>
         public bool Remove(ChangeExclusionConfigElement item)
         {
+            int count = this.Count;
             this.BaseRemove(this.GetElementKey(item));
-            return true;
+            return this.Count < count;
         }
     }
 }

@@ -54,8 +54,9 @@ namespace Zalmetia.Blueprint.TeamFoundation.Configuration.ConfigSection
         /// </summary>
         public bool Remove(ContinuousIntegrationBuildConfigElement item)
         {
+            int count = this.Count;
             this.BaseRemove(this.GetElementKey(item));
-            return true;
+            return this.Count < count;
         }
     }
 }

@@ -90,10 +90,11 @@ namespace Zalmetia.Blueprint.TeamFoundation.Configuration.ConfigSection
         /// <returns></returns>
         public bool Remove(CredentialConfigElement item)
         {
+            int count = this.Count;
             // A null item fails here, when its key is read.
             this.BaseRemove(this.GetElementKey(item));
-            // Always true, whether or not an element with this key existed.
-            return true;
+            // True only when an element with this key existed.
+            return this.Count < count;
         }
 
     }

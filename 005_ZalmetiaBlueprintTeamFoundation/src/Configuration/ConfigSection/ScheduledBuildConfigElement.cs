@@ -160,10 +160,11 @@ namespace Zalmetia.Blueprint.TeamFoundation.Configuration.ConfigSection
         /// <returns></returns>
         public bool Remove(ScheduledBuildConfigElement item)
         {
+            int count = this.Count;
             this.BaseRemove(this.GetElementKey(item));
-            // Always true, whether or not a scheduled build with this name existed; a null item
-            // fails before this, when its key is read.
-            return true;
+            // True only when a scheduled build with this name existed; a null item fails before
+            // this, when its key is read.
+            return this.Count < count;
         }
     }
 }

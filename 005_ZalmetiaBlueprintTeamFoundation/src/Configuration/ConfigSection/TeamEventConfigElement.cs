@@ -131,10 +131,11 @@ namespace Zalmetia.Blueprint.TeamFoundation.Configuration.ConfigSection
         /// <returns></returns>
         public bool Remove(TeamEventConfigElement item)
         {
+            int count = this.Count;
             this.BaseRemove(this.GetElementKey(item));
-            // Always true, whether or not an entry with this name existed; a null item fails when
-            // its key is read.
-            return true;
+            // True only when an entry with this name existed; a null item fails when its key is
+            // read.
+            return this.Count < count;
         }
 
     }

@@ -173,10 +173,11 @@ namespace Zalmetia.Blueprint.TeamFoundation.Configuration.ConfigSection
         /// <returns></returns>
         public bool Remove(TeamProjectConfigElement item)
         {
+            int count = this.Count;
             this.BaseRemove(this.GetElementKey(item));
-            // Always true, whether or not a project with this name existed; a null item fails when
-            // its key is read.
-            return true;
+            // True only when a project with this name existed; a null item fails when its key is
+            // read.
+            return this.Count < count;
         }
     }
 }
