@@ -57,10 +57,6 @@ namespace Zalmetia.Blueprint.BizTalk2006.Adapters.SqlXml
 		private string uri;
 		private string transportType;
 		private string propertyNamespace;
-		/// <summary>
-		/// Holds the reader from the most recent query. It is overwritten on every loop iteration.
-		/// </summary>
-		private XmlReader _result;
 
 		public SqlXmlReceiverEndpoint() : base() {}
 
@@ -182,11 +178,11 @@ namespace Zalmetia.Blueprint.BizTalk2006.Adapters.SqlXml
 		public void SubmitBatch()
 		{
 			int batchedMessagesCount = 0;
+			// Enter fails once termination has begun, and the poll is then skipped without a Leave.
+			if ( !control.Enter() )
+				return;
 			try
 			{
-				// Enter fails once termination has begun, and the poll is then skipped.
-				if ( !control.Enter() )
-					return;
 				Microsoft.Samples.BizTalk.Adapter.Common.SyncReceiveSubmitBatch submitBatch = null;
 
 				// Ends at BatchSize messages, on an empty result, or when termination is
@@ -195,9 +191,9 @@ namespace Zalmetia.Blueprint.BizTalk2006.Adapters.SqlXml
 				{
 					Stream trptNextFile = null;
 					SqlXml xmlQuery = new SqlXml(properties.DatabaseConnectionString);
-					_result = xmlQuery.Query(properties.RootTag, properties.MappingSchemaPath, properties.Namespaces, properties.Xpath);
+					XmlReader result = xmlQuery.Query(properties.RootTag, properties.MappingSchemaPath, properties.Namespaces, properties.Xpath);
 					XmlDocument queryResult = new XmlDocument();
-					queryResult.Load(_result);
+					queryResult.Load(result);
 					// Only a root element with at least one child counts as data. An empty root
 					// ends the batch.
 					if(queryResult.DocumentElement.ChildNodes.Count > 0)
