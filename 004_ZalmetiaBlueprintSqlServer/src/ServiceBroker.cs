@@ -37,14 +37,16 @@ namespace Zalmetia.Blueprint.SqlServer
                         connection.Open();
                     }
 
-                    var command = connection.CreateCommand();
-                    command.CommandType = CommandType.Text;
-                    command.CommandText = selectCommand;
-
-                    var result = command.ExecuteScalar();
-                    if (result == null)
+                    using (var command = connection.CreateCommand())
                     {
-                        done = true;
+                        command.CommandType = CommandType.Text;
+                        command.CommandText = selectCommand;
+
+                        var result = command.ExecuteScalar();
+                        if (result == null)
+                        {
+                            done = true;
+                        }
                     }
 
                     connection.Close();
