@@ -98,15 +98,13 @@ namespace Zalmetia.Blueprint.BizTalk2006.Adapters.SqlXml
 		[CLSCompliant(false)]
 		public static void HandlerConfiguration(IPropertyBag config, IPropertyBag bizTalkConfig)
 		{
-			XmlDocument configEntries;
-			configEntries = ConfigProperties.ExtractConfigDomImpl(config, true);
+			ConfigProperties.ExtractConfigDomImpl(config, true);
 		}
 
 		[CLSCompliant(false)]
 		public void LocationConfiguration(IPropertyBag config, IPropertyBag bizTalkConfig)
 		{
-			XmlDocument configEntries;
-			configEntries = ConfigProperties.ExtractConfigDomImpl(config, true);
+			XmlDocument configEntries = ConfigProperties.ExtractConfigDomImpl(config, true);
 
 			databaseConnectionString = ConfigProperties.Extract(configEntries, "/Config/databaseConnectionString", string.Empty);
 			rootTag = ConfigProperties.Extract(configEntries, "/Config/rootTag", string.Empty);

@@ -74,29 +74,21 @@ namespace Zalmetia.Blueprint.BizTalk2006.Adapters.SqlXml
 		public override void Open(string uri, IPropertyBag config, IPropertyBag bizTalkConfig, IPropertyBag handlerPropertyBag,
 			IBTTransportProxy transportProxy, string transportType, string propertyNamespace, ControlledTermination control)
 		{
-			try
-			{
+			properties = new SqlXmlReceiveProperties(uri);
 
-				properties = new SqlXmlReceiveProperties(uri);
+			InitializeProperties(config, bizTalkConfig, handlerPropertyBag);
 
-				InitializeProperties(config, bizTalkConfig, handlerPropertyBag);
+			this.transportProxy = transportProxy;
+			this.control = control;
+			this.uri = uri;
+			this.transportType = transportType;
+			this.propertyNamespace = propertyNamespace;
 
-				this.transportProxy = transportProxy;
-				this.control = control;
-				this.uri = uri;
-				this.transportType = transportType;
-				this.propertyNamespace = propertyNamespace;
+			messageFactory = transportProxy.GetMessageFactory();
 
-				messageFactory = transportProxy.GetMessageFactory();
-
-				// Must come last: the timer fires at once and SubmitBatch reads the fields set
-				// above.
-				Start();
-			}
-			catch
-			{
-				throw;
-			}
+			// Must come last: the timer fires at once and SubmitBatch reads the fields set
+			// above.
+			Start();
 		}
 
 		/// <summary>
@@ -128,14 +120,7 @@ namespace Zalmetia.Blueprint.BizTalk2006.Adapters.SqlXml
 		/// </summary>
 		public override void Dispose()
 		{
-			try
-			{
-				Stop();
-			}
-			catch
-			{
-				throw;
-			}
+			Stop();
 		}
 
 		private IBaseMessage CreateMessage( Stream stream )
@@ -158,8 +143,7 @@ namespace Zalmetia.Blueprint.BizTalk2006.Adapters.SqlXml
 			IPropertyBag bizTalkConfig, 
 			IPropertyBag handlerPropertyBag)
 		{
-			XmlDocument handlerConfigDOM;
-			handlerConfigDOM = ConfigProperties.IfExistsExtractConfigDom(handlerPropertyBag);
+			XmlDocument handlerConfigDOM = ConfigProperties.IfExistsExtractConfigDom(handlerPropertyBag);
 			// See if there are any Handler specific properties that need to be added to config, here
 			// To do so will require adding a corresponding schema element into the appropriate csd file
 			if (handlerConfigDOM != null)
@@ -169,8 +153,7 @@ namespace Zalmetia.Blueprint.BizTalk2006.Adapters.SqlXml
 
 			//Retrieving adapter specific configuration parameters from 
 			//the Policy which is different from the encapsulated ones
-			XmlDocument docReceiveLocation;
-			docReceiveLocation = ConfigProperties.ExtractConfigDom( config );
+			ConfigProperties.ExtractConfigDom( config );
 			
 			properties.LocationConfiguration(config, bizTalkConfig);
 		}
@@ -189,7 +172,7 @@ namespace Zalmetia.Blueprint.BizTalk2006.Adapters.SqlXml
 				// requested.
 				for ( ; (batchedMessagesCount < SqlXmlReceiveProperties.BatchSize ) && (!control.TerminateCalled) ; batchedMessagesCount ++ )
 				{
-					Stream trptNextFile = null;
+					Stream resultStream = null;
 					SqlXml xmlQuery = new SqlXml(properties.DatabaseConnectionString);
 					XmlReader result = xmlQuery.Query(properties.RootTag, properties.MappingSchemaPath, properties.Namespaces, properties.Xpath);
 					XmlDocument queryResult = new XmlDocument();
@@ -198,18 +181,18 @@ namespace Zalmetia.Blueprint.BizTalk2006.Adapters.SqlXml
 					// ends the batch.
 					if(queryResult.DocumentElement.ChildNodes.Count > 0)
 					{
-						trptNextFile = new MemoryStream();
-						queryResult.Save(trptNextFile);
+						resultStream = new MemoryStream();
+						queryResult.Save(resultStream);
 					}
 
 					//if we've read it all...
-					if( null == trptNextFile )
+					if( null == resultStream )
 						break;
 
-					trptNextFile.Flush();
-					trptNextFile.Seek(0, System.IO.SeekOrigin.Begin);
+					resultStream.Flush();
+					resultStream.Seek(0, System.IO.SeekOrigin.Begin);
 
-					IBaseMessage pMsg = CreateMessage( trptNextFile );
+					IBaseMessage pMsg = CreateMessage( resultStream );
 					if ( null == submitBatch )
 						submitBatch = new Microsoft.Samples.BizTalk.Adapter.Common.SyncReceiveSubmitBatch( transportProxy, control, 1);
 
@@ -239,7 +222,7 @@ namespace Zalmetia.Blueprint.BizTalk2006.Adapters.SqlXml
 			int read = 0;
 			byte[] buffer = new byte[4096];
 			
-			while( (read = src.Read( buffer, 0, 4096) ) > 0 )
+			while( (read = src.Read( buffer, 0, buffer.Length) ) > 0 )
 				dest.Write( buffer, 0, read );
 		}
 

@@ -45,18 +45,18 @@ namespace Zalmetia.Blueprint.BizTalk2006.Adapters.SqlXml
 			XmlDocument doc = null;
 
 			//Retrieve the adapter configuration from the context property and use that configuration.
-			string temporaryFileAdapterConfig = (string)message.Context.Read("AdapterConfig", propertyNamespace);
+			string adapterConfig = (string)message.Context.Read("AdapterConfig", propertyNamespace);
 
 			// The unboxing cast needs IsSolicitResponse in the context. A missing value makes it
 			// throw.
 			isTwoWay = (bool)message.Context.Read(isSolicitResponseProp.Name.Name,
 				                                  isSolicitResponseProp.Name.Namespace);
-			if (temporaryFileAdapterConfig != null)
+			if (adapterConfig != null)
 			{
 				doc = new XmlDocument();
 				// No resolver, so the config XML never pulls in external entities.
 				doc.XmlResolver = null;
-				doc.LoadXml(temporaryFileAdapterConfig);
+				doc.LoadXml(adapterConfig);
 
 				LocationConfiguration(doc);
 			}			
@@ -166,8 +166,7 @@ namespace Zalmetia.Blueprint.BizTalk2006.Adapters.SqlXml
 		{
 			if (uri.StartsWith(protocolAlias, StringComparison.OrdinalIgnoreCase))
 			{
-				string newUri = uri.Substring(protocolAlias.Length);
-				uri = newUri;
+				uri = uri.Substring(protocolAlias.Length);
 			}
 		}
 	}

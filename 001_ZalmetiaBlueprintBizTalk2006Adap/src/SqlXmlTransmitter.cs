@@ -37,7 +37,7 @@ namespace Zalmetia.Blueprint.BizTalk2006.Adapters.SqlXml
 				"SqlXmlTransmit",									// Configuration class name (shows in BizTalk Explorer UI)
 				"SQLXML",									// Transport Type on Send Port URI
 				new Guid("3C88EA68-AA85-4136-98C5-63AEC7AA3E70"),	// Guid  (shows in BTSNtSvc.exe.config file)
-				"http://schemas.zalmetia.co.uk/Blueprint/BizTalk2006/Adapters/SQLXML",		// Property Namespace (shows in BizTalk Explorer UI)
+				SqlXmlReceiver.SqlXmlReceiverPropertyNamespace,		// Property Namespace (shows in BizTalk Explorer UI)
 				typeof(SqlXmlTransmitterEndpoint),					// Endpoint class
 				10													// MaxBatchSize
 		)
@@ -50,11 +50,9 @@ namespace Zalmetia.Blueprint.BizTalk2006.Adapters.SqlXml
 		[CLSCompliant(false)]
 		protected override Microsoft.BizTalk.TransportProxy.Interop.IBTTransmitterBatch CreateAsyncTransmitterBatch()
 		{
-			// This namespace literal must stay identical to the one in the constructor and to
-			// SqlXmlReceiverPropertyNamespace.
 			return new SqlXmlTransmitAdapterBatch(
 						MaxBatchSize,
-						"http://schemas.zalmetia.co.uk/Blueprint/BizTalk2006/Adapters/SQLXML",
+						SqlXmlReceiver.SqlXmlReceiverPropertyNamespace,
 						TransportProxy,
 						this);
 		}
@@ -62,8 +60,7 @@ namespace Zalmetia.Blueprint.BizTalk2006.Adapters.SqlXml
 		[CLSCompliant(false)]
 		public Microsoft.Samples.BizTalk.Adapter.Common.ConfigProperties CreateProperties(string uri)
 		{
-			Microsoft.Samples.BizTalk.Adapter.Common.ConfigProperties config = new SqlXmlTransmitProperties(uri);
-			return config;
+			return new SqlXmlTransmitProperties(uri);
 		}
 
 		// Runs when the handler configuration is loaded. 

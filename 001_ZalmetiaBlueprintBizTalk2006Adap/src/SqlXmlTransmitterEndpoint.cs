@@ -177,14 +177,14 @@ namespace Zalmetia.Blueprint.BizTalk2006.Adapters.SqlXml
 					xpath = xpathQueryContext;
 				}
 
-				SqlXml xmlUpdate = new SqlXml(databaseConnectionString);
+				SqlXml sqlXml = new SqlXml(databaseConnectionString);
 
 				if (config.IsTwoWay)
 				{
 					replyStream = new VirtualStream();
 					// The result is fully loaded into a document and saved before returning, so
 					// the reply never depends on the open reader.
-					XmlReader results = xmlUpdate.Query(rootTag, mappingSchemaPath, namespaces, xpath);
+					XmlReader results = sqlXml.Query(rootTag, mappingSchemaPath, namespaces, xpath);
 					XmlDocument document = new XmlDocument();
 					document.Load(results);
 					document.Save(replyStream);
@@ -194,7 +194,7 @@ namespace Zalmetia.Blueprint.BizTalk2006.Adapters.SqlXml
 				{
 					// The body stream is passed straight to the updategram. Namespaces and xpath
 					// play no part on this path.
-					xmlUpdate.UpdateGram(rootTag, mappingSchemaPath, msg.BodyPart.Data);
+					sqlXml.UpdateGram(rootTag, mappingSchemaPath, msg.BodyPart.Data);
 				}
 			}
 

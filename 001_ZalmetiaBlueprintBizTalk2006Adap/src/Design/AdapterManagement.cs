@@ -152,7 +152,6 @@ namespace Zalmetia.Blueprint.BizTalk2006.Adapters.SqlXml.Design
         /// <returns>Content of the specified resource</returns>
         private string GetResource(string resource)
         {
-            StreamReader sr = null;
             string content = null;
 
             // GetManifestResourceStream returns null for an unknown name, and the StreamReader
@@ -161,7 +160,7 @@ namespace Zalmetia.Blueprint.BizTalk2006.Adapters.SqlXml.Design
             {
                 Assembly assembly = this.GetType().Assembly;
 
-                using (sr = new StreamReader(assembly.GetManifestResourceStream(resource)))
+                using (StreamReader sr = new StreamReader(assembly.GetManifestResourceStream(resource)))
                 {
                     content = sr.ReadToEnd();
                 }
@@ -183,12 +182,12 @@ namespace Zalmetia.Blueprint.BizTalk2006.Adapters.SqlXml.Design
             document.LoadXml(xmlInstance);
             // ValidateField throws on the first missing or empty element, so every field listed
             // here is required. Only rootTag, commandType and xpath feed the uri.
-            string databaseConnectionString = ValidateField(document, "databaseConnectionString");
+            ValidateField(document, "databaseConnectionString");
             string rootTag = ValidateField(document, "rootTag");
             string commandType = ValidateField(document, "commandType");
-            string mappingSchemaPath = ValidateField(document, "mappingSchemaPath");
-            string pollingInterval = ValidateField(document, "pollingInterval");
-            string namespaces = ValidateField(document, "namespaces");
+            ValidateField(document, "mappingSchemaPath");
+            ValidateField(document, "pollingInterval");
+            ValidateField(document, "namespaces");
             string xpath = ValidateField(document, "xpath");
 
             XmlNode uriNode = document.SelectSingleNode("Config/uri");
@@ -217,10 +216,10 @@ namespace Zalmetia.Blueprint.BizTalk2006.Adapters.SqlXml.Design
 
             // Send locations require fewer fields than receive locations. Namespaces, xpath and
             // the polling settings are not checked here.
-            string databaseConnectionString = ValidateField(document, "databaseConnectionString");
+            ValidateField(document, "databaseConnectionString");
             string rootTag = ValidateField(document, "rootTag");
             string commandType = ValidateField(document, "commandType");
-            string mappingSchemaPath = ValidateField(document, "mappingSchemaPath");
+            ValidateField(document, "mappingSchemaPath");
 
             XmlNode uriNode = document.SelectSingleNode("Config/uri");
             if (uriNode == null)
