@@ -67,7 +67,7 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks
                 // The size is truncated to whole units of 1000 bytes, so 2,999 bytes counts as 2.
                 // Convert.ToInt32 throws OverflowException for files larger than int.MaxValue
                 // bytes.
-                int fileSize = Convert.ToInt32((file.Length)) / 1000;
+                int fileSize = Convert.ToInt32(file.Length) / 1000;
 
                 string message = string.Format(CultureInfo.CurrentCulture,
                         "File '{0}' has size of '{1}'.", fileFullName, fileSize);

@@ -112,7 +112,7 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks
 
 				foreach (string assemblyFile in assemblyFiles)
 				{
-					if (FileSystem.IsAssembly(assemblyFile) == true)
+					if (FileSystem.IsAssembly(assemblyFile))
 					{
 						string info = string.Format(CultureInfo.CurrentCulture, "Re-signing" +
 							" assembly '{0}' with Strong Name Key Pair '{1}'.", assemblyFile,
@@ -160,10 +160,8 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks
 			DirectoryInfo directoryInfo = new DirectoryInfo(this.AssemblyDirectoryPath);
 
 			// Use built-in method to find all of the files that match the filter.
-			string[] assemblies = System.IO.Directory.GetFiles(directoryInfo.FullName,
+			return System.IO.Directory.GetFiles(directoryInfo.FullName,
 				assemblyFilter, SearchOption.TopDirectoryOnly);
-
-			return assemblies;
 		}
 
 		/// <summary>

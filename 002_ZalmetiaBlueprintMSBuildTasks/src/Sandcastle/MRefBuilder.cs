@@ -113,10 +113,6 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks.Sandcastle
 						string errorOutput = errorRead.Result;
 						Console.WriteLine(errorOutput);
 						Log.LogError(errorOutput);
-					}
-
-					if (process.ExitCode != 0)
-					{
 						return false;
 					}
 				}

@@ -63,7 +63,7 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks.SqlServer2005
 		/// <returns><c>true</c> when successful.</returns>
 		public override bool Execute()
 		{
-			if (!File.Exists(_mappingSchemaFilePath) == true)
+			if (!File.Exists(_mappingSchemaFilePath))
 			{
 				Log.LogError("The mapping Schema '{0}' was not a valid path.", _mappingSchemaFilePath);
 	
@@ -71,7 +71,7 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks.SqlServer2005
 				return false;
 			}
 	
-			if (!File.Exists(_xmlFilePath) == true)
+			if (!File.Exists(_xmlFilePath))
 			{
 				Log.LogError("The XML data file '{0}' was not a valid path.", _xmlFilePath);
 	

@@ -432,9 +432,8 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks.TeamFoundation
 		private string FindLatestBuildLabel(string[] buildNumbers)
 		{
 			string buildLabel = null;
-			string versionRegEx = BuildNumberGenerator._versionRegEx;
 			string regEx = string.Format(CultureInfo.CurrentCulture, "^{0}{1}{2}",
-				Regex.Escape(this.BuildLabelPrefix), Regex.Escape(this.BuildLabelSeparator), versionRegEx);
+				Regex.Escape(this.BuildLabelPrefix), Regex.Escape(this.BuildLabelSeparator), BuildNumberGenerator._versionRegEx);
 
 			foreach (string buildNumber in buildNumbers)
 			{
@@ -445,7 +444,7 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks.TeamFoundation
 
 				buildLabel = Regex.Match(buildNumber, regEx).Value;
 
-				if (!(buildLabel == null) && !(buildLabel.Length == 0))
+				if (!string.IsNullOrEmpty(buildLabel))
 				{
 					resultMessage = string.Format(CultureInfo.CurrentCulture, "Build Number '{0}'" +
 						" matches form factor.", buildNumber);
@@ -495,10 +494,10 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks.TeamFoundation
 			// First of all get the current date.
 			DateTime date = System.DateTime.Now;
 			string[] versionComponents = previousBuildNumber.Split('.');
-			int buildComponentOfBuildNumber1 = BuildNumberGenerator.ParseVersionComponent(versionComponents[0]);
-			int buildComponentOfBuildNumber2 = BuildNumberGenerator.ParseVersionComponent(versionComponents[1]);
+			int majorComponent = BuildNumberGenerator.ParseVersionComponent(versionComponents[0]);
+			int minorComponent = BuildNumberGenerator.ParseVersionComponent(versionComponents[1]);
 			int buildComponentOfVersionNumber = BuildNumberGenerator.ParseVersionComponent(versionComponents[2]);
-			int buildComponentOfBuildNumber3 = BuildNumberGenerator.ParseVersionComponent(versionComponents[3]);
+			int revisionComponent = BuildNumberGenerator.ParseVersionComponent(versionComponents[3]);
 
 			// So now we can see if the date in the Build Number matches the current date.
 			int buildComponentOfVersionNumberFromDate = int.Parse(BuildNumberGenerator.GetBuildComponentOfVersionNumberFromDate(date), CultureInfo.CurrentCulture);
@@ -506,19 +505,19 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks.TeamFoundation
 			if (buildComponentOfVersionNumber == buildComponentOfVersionNumberFromDate)
 			{
 				// The dates match so we can increment the last bit of the Build Number.
-				buildComponentOfBuildNumber3++;
+				revisionComponent++;
 			}
 			else
 			{
 				// The dates don't match so we need to reset the last bit of the build number.
-				buildComponentOfBuildNumber3 = 0;
+				revisionComponent = 0;
 			}
 
 			return string.Format(CultureInfo.CurrentCulture, "{0}.{1}.{2}.{3}",
-				buildComponentOfBuildNumber1,
-				buildComponentOfBuildNumber2,
+				majorComponent,
+				minorComponent,
 				buildComponentOfVersionNumberFromDate,
-				buildComponentOfBuildNumber3);
+				revisionComponent);
 		}
 
 		/// <summary>
@@ -532,9 +531,7 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks.TeamFoundation
 		/// </returns>
 		private static string GetBuildNumberFromBuildLabel(string buildLabel)
 		{
-			string buildNumber = Regex.Match(buildLabel, BuildNumberGenerator._versionRegEx).Value;
-
-			return buildNumber;
+			return Regex.Match(buildLabel, BuildNumberGenerator._versionRegEx).Value;
 		}
 
 		/// <summary>
@@ -549,15 +546,15 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks.TeamFoundation
 		private static string GetBuildVersionFromBuildNumber(string buildNumber)
 		{
 			string[] versionComponents = buildNumber.Split('.');
-			int buildComponentOfBuildNumber1 = BuildNumberGenerator.ParseVersionComponent(versionComponents[0]);
-			int buildComponentOfBuildNumber2 = BuildNumberGenerator.ParseVersionComponent(versionComponents[1]);
+			int majorComponent = BuildNumberGenerator.ParseVersionComponent(versionComponents[0]);
+			int minorComponent = BuildNumberGenerator.ParseVersionComponent(versionComponents[1]);
 			int buildComponentOfVersionNumber = BuildNumberGenerator.ParseVersionComponent(versionComponents[2]);
-			int buildComponentOfBuildNumber3 = BuildNumberGenerator.ParseVersionComponent(versionComponents[3]);
+			int revisionComponent = BuildNumberGenerator.ParseVersionComponent(versionComponents[3]);
 
 			string version;
-			string century;
-			string yearOfYear;
-			int yearOfCentury;
+			string fullYear;
+			string yearOfDecade;
+			int year;
 			int monthOfYear;
 			int dayOfMonth;
 			DateTime date;
@@ -567,14 +564,14 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks.TeamFoundation
 			version = buildComponentOfVersionNumber.ToString("00000", CultureInfo.CurrentCulture);
 
 			// The full year is the current decade followed by the first digit of the version component.
-			century = DateTime.Now.Year.ToString(CultureInfo.CurrentCulture).Substring(0, 3) +
+			fullYear = DateTime.Now.Year.ToString(CultureInfo.CurrentCulture).Substring(0, 3) +
 				version.Substring(0, 1);
 
 			// The year of the decade is the first digit of the version component.
-			yearOfYear = version.Substring(0, 1);
+			yearOfDecade = version.Substring(0, 1);
 
 			// Parse out the full year.
-			yearOfCentury = int.Parse(century, CultureInfo.CurrentCulture);
+			year = int.Parse(fullYear, CultureInfo.CurrentCulture);
 
 			// Parse out the month of year.
 			monthOfYear = int.Parse(version.Substring(1, 2), CultureInfo.CurrentCulture);
@@ -583,21 +580,19 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks.TeamFoundation
 			dayOfMonth = int.Parse(version.Substring(3, 2), CultureInfo.CurrentCulture);
 
 			// Create the date form here.
-			date = new DateTime(yearOfCentury, monthOfYear, dayOfMonth);
+			date = new DateTime(year, monthOfYear, dayOfMonth);
 
 			// Get the day of the year which is the next part of the Build Label.
 			dayOfYear = date.DayOfYear.ToString(BuildNumberGenerator._buildComponentOfBuildNumberDayNumberFormat,
 				CultureInfo.CurrentCulture);
 
-			version = yearOfYear + dayOfYear;
+			version = yearOfDecade + dayOfYear;
 
-			string result = string.Format(CultureInfo.CurrentCulture, "{0}.{1}.{2}.{3}",
-				buildComponentOfBuildNumber1,
-				buildComponentOfBuildNumber2,
+			return string.Format(CultureInfo.CurrentCulture, "{0}.{1}.{2}.{3}",
+				majorComponent,
+				minorComponent,
 				version,
-				buildComponentOfBuildNumber3);
-
-			return result;
+				revisionComponent);
 		}
 
 		/// <summary>
@@ -623,9 +618,7 @@ namespace Zalmetia.Blueprint.MSBuild.Tasks.TeamFoundation
 		private static string GenerateBuildLabel(string buildLabelPrefix, string buildLabelSeparator,
 			string buildNumber)
 		{
-			string buildLabel = buildLabelPrefix + buildLabelSeparator + buildNumber;
-
-			return buildLabel;
+			return buildLabelPrefix + buildLabelSeparator + buildNumber;
 		}
 
 		/// <summary>
