@@ -128,8 +128,8 @@ namespace Zalmetia.Blueprint.Office.Excel {
             int cellAddressColumnIndex = columnIndex + 1;
 
             Excel::Range range = (Excel::Range)CurrentWorksheet.Cells[cellAddressRowIndex, cellAddressColumnIndex];
-            string relativeCellAddress = range.get_Address(1, 1, Excel::XlReferenceStyle.xlA1, Missing.Value, Missing.Value);
-            return relativeCellAddress.Replace("$", string.Empty);
+            string absoluteCellAddress = range.get_Address(1, 1, Excel::XlReferenceStyle.xlA1, Missing.Value, Missing.Value);
+            return absoluteCellAddress.Replace("$", string.Empty);
         }
 
         /// <summary>
@@ -142,8 +142,7 @@ namespace Zalmetia.Blueprint.Office.Excel {
             Excel::Range range = CurrentWorksheet.get_Range("A1", cellAddress);
             int x = range.Columns.Count - 1;
             int y = range.Rows.Count - 1;
-            CellIndex index = new CellIndex(x, y);
-            return index;
+            return new CellIndex(x, y);
         }
 
         /// <summary>
@@ -324,7 +323,7 @@ namespace Zalmetia.Blueprint.Office.Excel {
         public string AddTextBox(string textForTextBox, float left, float top, float width, float height) {
             Excel::Shape shape = CurrentWorksheet.Shapes.AddTextbox(Microsoft.Office.Core.MsoTextOrientation.msoTextOrientationHorizontal, left, top, width, height);
             Excel::TextBox textBox = this.GetTextBox(shape.Name);
-            this.GetTextBox(shape.Name).Text = textForTextBox;
+            textBox.Text = textForTextBox;
             return textBox.Name;
         }
 
