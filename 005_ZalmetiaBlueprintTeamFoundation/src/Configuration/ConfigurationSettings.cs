@@ -47,7 +47,7 @@ namespace Zalmetia.Blueprint.TeamFoundation.Configuration
         public void Detach(IConfigurationObserver observer)
         {
             ArrayList newObservers = new ArrayList(_observers);
-            if (newObservers.Contains(observer) == true)
+            if (newObservers.Contains(observer))
             {
                 newObservers = new ArrayList(_observers.Length - 1);
                 foreach (IConfigurationObserver observerItem in _observers)

@@ -38,12 +38,12 @@ namespace Zalmetia.Blueprint.TeamFoundation.Events
 				EventServiceFacade eventService = new EventServiceFacade(facade);
 				string committer = eventXml.DocumentElement[XmlElementNames.Committer].InnerText;
 				// Check to see if the committer is subscribed to BuildCompletionEvent
-				bool alreadySubscribed = eventService.IsUserSubscribedToEventType(committer, teamProjectName, "BuildCompletionEvent");
+				bool alreadySubscribed = eventService.IsUserSubscribedToEventType(committer, teamProjectName, EventTypes.BuildCompletionEvent);
 				if (!alreadySubscribed)
 				{
 					// if they aren't auto subscribe, and from that we get our XPATH and email addresses.
 
-					string eventType = "BuildCompletionEvent";
+					string eventType = EventTypes.BuildCompletionEvent;
 					string expression = EventServiceFacade.GenerateBuildCompletionEventFilterExpression(teamProjectName);
 					string deliveryType = EventDeliveryTypes.EmailHtml;
 					// For our purposes here, we'll just assume the committer uses his domain username for the email address.

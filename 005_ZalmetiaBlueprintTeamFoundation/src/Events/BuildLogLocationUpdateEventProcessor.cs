@@ -32,7 +32,7 @@ namespace Zalmetia.Blueprint.TeamFoundation.Events
             string buildNumber = eventXml.DocumentElement[XmlElementNames.BuildNumber].InnerText;
 
             Configuration.TeamProjectConfig teamProjectConfig = GenericSingleton<Configuration.ConfigurationSettings>.Instance.TeamFoundationConfiguration.GetTeamProject(teamProjectName);
-            if (string.IsNullOrEmpty(teamProjectConfig.BuildLogLocation) == true)
+            if (string.IsNullOrEmpty(teamProjectConfig.BuildLogLocation))
             {
                 string message = string.Format(CultureInfo.CurrentCulture, "No 'BuildLogLocation' was configured for Team Project '{0}'.", teamProjectName);
                 throw new BlueprintException(message);

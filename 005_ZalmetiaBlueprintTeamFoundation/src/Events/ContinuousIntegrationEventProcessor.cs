@@ -38,7 +38,7 @@ namespace Zalmetia.Blueprint.TeamFoundation.Events
 
             foreach (Configuration.ContinuousIntegrationBuildConfig continuousIntegrationBuild in teamProjectConfig.ContinuousIntegrationBuilds)
             {
-                if (ShouldBuild(continuousIntegrationBuild, eventXml) == true)
+                if (ShouldBuild(continuousIntegrationBuild, eventXml))
                 {
                     using (TeamFoundationServerFacade facade = new TeamFoundationServerFacade(teamProjectConfig.TeamFoundationServer, networkCredential))
                     {
@@ -53,11 +53,9 @@ namespace Zalmetia.Blueprint.TeamFoundation.Events
         {
             if (continuousIntegrationBuild.ChangeExclusions.Count > 0)
             {
-                bool shouldBuild = false;
-                int changeExcludedServerCount = 0;
                 HashSet<XmlNode> excludedServerItems = new HashSet<XmlNode>();
                 
-                string xpathAllServerItems = string.Format(CultureInfo.CurrentCulture, "CheckinEvent/Artifacts/Artifact[@ServerItem != '']");
+                string xpathAllServerItems = "CheckinEvent/Artifacts/Artifact[@ServerItem != '']";
                 int serverItemCount = checkinEventXml.SelectNodes(xpathAllServerItems).Count;
 
                 foreach (ChangeExclusionConfig changeExclusion in continuousIntegrationBuild.ChangeExclusions)
@@ -66,13 +64,7 @@ namespace Zalmetia.Blueprint.TeamFoundation.Events
                     XmlNodeList serverItemsWithExclusion = checkinEventXml.SelectNodes(xpathServerItemsWithExclusion);
                     excludedServerItems.UnionWith(serverItemsWithExclusion.Cast<XmlNode>());
                 }
-                changeExcludedServerCount = excludedServerItems.Count;
-
-                if (serverItemCount > changeExcludedServerCount)
-                {
-                    shouldBuild = true;
-                }
-                return shouldBuild;
+                return serverItemCount > excludedServerItems.Count;
             }
             return true;
         }

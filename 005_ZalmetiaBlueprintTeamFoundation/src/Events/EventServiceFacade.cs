@@ -88,11 +88,11 @@ namespace Zalmetia.Blueprint.TeamFoundation.Events
         {
             switch ( deliveryType )
             {
-                case "EmailHtml" :
+                case EventDeliveryTypes.EmailHtml :
                     return DeliveryType.EmailHtml;
-                case "EmailPlaintext" :
+                case EventDeliveryTypes.EmailPlaintext :
                     return DeliveryType.EmailPlaintext;
-                case "Soap" :
+                case EventDeliveryTypes.Soap :
                     return DeliveryType.Soap;
                 default:
                     var exceptionMessage = string.Format( CultureInfo.CurrentCulture,

@@ -27,11 +27,11 @@ namespace Zalmetia.Blueprint.TeamFoundation.Events
         {
             var eventType = _eventXmlDocument.DocumentElement.Name;
             var teamEvents = GenericSingleton<ConfigurationSettings>.Instance.TeamFoundationConfiguration.TeamEvents;
-            foreach (TeamEventConfig t in teamEvents)
+            foreach (TeamEventConfig teamEventConfig in teamEvents)
             {
-                if ( t.TfsEventType == eventType )
+                if ( teamEventConfig.TfsEventType == eventType )
                 {
-                    var eventProcessor = (IEventProcessor) System.Activator.CreateInstance( t.ProcessingType );
+                    var eventProcessor = (IEventProcessor) System.Activator.CreateInstance( teamEventConfig.ProcessingType );
                     eventProcessor.Process( _eventXmlDocument );
                     _processed = true;
                 }

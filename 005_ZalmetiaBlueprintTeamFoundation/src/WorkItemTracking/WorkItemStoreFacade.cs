@@ -56,8 +56,7 @@ namespace Zalmetia.Blueprint.TeamFoundation.WorkItemTracking
             {
                 if ( ReferenceEquals( resourceMan, null ) )
                 {
-                    var temp = new ResourceManager( "Zalmetia.Blueprint.TeamFoundation.WorkItemTracking.WorkItemStoreFacade", typeof(WorkItemStoreFacade).Assembly );
-                    resourceMan = temp;
+                    resourceMan = new ResourceManager( "Zalmetia.Blueprint.TeamFoundation.WorkItemTracking.WorkItemStoreFacade", typeof(WorkItemStoreFacade).Assembly );
                 }
                 return resourceMan;
             }
