@@ -4,7 +4,7 @@ using System.Xml;
 using SqlServerStandIn;
 using Zalmetia.Blueprint.SqlServer;
 
-// Runs the jobs of Zalmetia.Blueprint.SqlServer against the stand-in store in stubs/SqlXml.
+// Runs Zalmetia.Blueprint.SqlServer's bulk load, query, updategram and ClearQueue against the stand-in store in stubs/SqlXml.
 // Usage: SqlServerExample.exe [store folder]
 internal static class Program
 {
